@@ -88,9 +88,8 @@ namespace DrariNix
 
         private static ConfigInfo Load()
         {
-            // CodeBase gives the directory of the executable, so the config file is expected
-            // beside it.
-            String filePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+            // Location gives the path of the executable, so the config file is expected beside it.
+            String filePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
             // FileMode.Open throws when the file is absent, and the exception reaches the caller.
             Stream stream = new FileStream(filePath + @"\CYBEREL.config", FileMode.Open);

@@ -293,6 +293,16 @@ namespace DrariNix
         }
     }
 
+    /// <summary>
+    /// The worker's unfinished operation row, as loadUserWork reads it. Empty fields mean none.
+    /// </summary>
+    public class UserWorkStruct
+    {
+        public String Id = String.Empty;
+        public String ZakazkaCislo = String.Empty;
+        public String OperationCode = String.Empty;
+    }
+
     public class ZakOpStruct
     {
         public string Zakazka = string.Empty;
