@@ -6,7 +6,8 @@ set -eu
 cd "$(dirname "$0")"
 dotnet build -nologo -v q
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 1433 drarinix.db &
-trap 'kill $!' EXIT
+server=$!
+trap 'kill $server' EXIT
 for i in $(seq 100); do (: > /dev/tcp/localhost/1433) 2>/dev/null && break; sleep 0.1; done
 if [ -n "${DISPLAY:-}" ]; then run=(); else run=(xvfb-run -a); fi
 MONO_IOMAP=all "${run[@]}" mono src/bin/Debug/net48/DrariNix.exe
