@@ -44,6 +44,8 @@ namespace DrariNix.Tests
                 "<ConfigInfo><Server>localhost," + Port + "</Server><ConfigDatabase>DrariNix</ConfigDatabase></ConfigInfo>");
 
             new Thread(() => { foreach (Action action in UiQueue.GetConsumingEnumerable()) action(); }) { IsBackground = true }.Start();
+            AppDomain.CurrentDomain.DomainUnload += delegate { StopServer(); };
+            AppDomain.CurrentDomain.ProcessExit += delegate { StopServer(); };
         }
 
         public static void StopServer()
@@ -56,12 +58,12 @@ namespace DrariNix.Tests
             }
             SqlHelper.Dispose();
             SqlConnection.ClearAllPools();
+            File.Delete(Database);
         }
 
         public static void FreshDatabase()
         {
             StopServer();
-            File.Delete(Database);
             _server = Process.Start(new ProcessStartInfo("dotnet", "\"" + StandIn + "\" " + Port + " \"" + Database + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
             // The stand-in writes its first line once it listens.
             _server.StandardOutput.ReadLine();
