@@ -55,10 +55,10 @@ namespace DrariNix.Tests
                 _server.Kill();
                 _server.WaitForExit();
                 _server = null;
+                File.Delete(Database);
             }
             SqlHelper.Dispose();
             SqlConnection.ClearAllPools();
-            File.Delete(Database);
         }
 
         public static void FreshDatabase()
