@@ -204,7 +204,8 @@ namespace DrariNix
                     return;
                 }
 
-                VsechnyOperace vsechnyOperace = new VsechnyOperace(_user, Convert.ToInt32(zakTable.Rows[0]["ID"]));
+                int idProc = Convert.ToInt32(zakTable.Rows[0]["ID"]);
+                VsechnyOperace vsechnyOperace = new VsechnyOperace(_user, idProc);
 
                 vsechnyOperace.ShowDialog();
 
@@ -214,7 +215,7 @@ namespace DrariNix
 
                 OperationStruct opStruct = new OperationStruct();
                 opStruct.Id = vsechnyOperace.IDOperace;
-                opStruct.IdProcesu = Convert.ToInt32(zakTable.Rows[0]["ID"]);
+                opStruct.IdProcesu = idProc;
                 opStruct.CisloZakazky = zakazkaTextBox.Text;
                 opStruct.NazevZakazky = zakTable.Rows[0]["Nazev"].ToString();
                 opStruct.Umisteni = zakTable.Rows[0]["VPrUmisteni"].ToString();
