@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -220,7 +221,7 @@ class Session
         if (parameters.Count == 0)
             return Error("sp_executesql without a statement", true);
         string sql = (string)parameters[0].Value;
-        return Execute(sql, parameters.GetRange(Math.Min(2, parameters.Count), Math.Max(0, parameters.Count - 2)), true);
+        return Execute(sql, parameters.Skip(2).ToList(), true);
     }
 
     static string ReadUShortText(BinaryReader r)
