@@ -78,7 +78,7 @@ namespace DrariNix
                     "select CAST(GETDATE() as Time)", new SqlParameter[] { });
 
                 if (dt != null && dt.Rows.Count > 0)
-                    return Convert.ToDateTime(dt.Rows[0][0]).TimeOfDay;
+                    return (TimeSpan)dt.Rows[0][0];
             }
             catch (Exception) { }
 

@@ -47,7 +47,9 @@ class Session
 {
     const byte DONE = 0xFD, DONEPROC = 0xFE, DONEINPROC = 0xFF;
     const ushort DONE_MORE = 0x01, DONE_ERROR = 0x02, DONE_COUNT = 0x10;
-    const byte INTN = 0x26, FLTN = 0x6D, NVARCHAR = 0xE7;
+    const byte INTN = 0x26, TIMEN = 0x29, FLTN = 0x6D, NVARCHAR = 0xE7;
+    // CAST(GETDATE() as Time) comes back as SQL Server's TIME type; this name marks its column.
+    const string TimeColumn = "CAST AS TIME";
     // Latin1_General, case-insensitive, accent-sensitive; the client needs a default collation.
     static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
@@ -244,7 +246,8 @@ class Session
     static string Rewrite(string sql)
     {
         sql = Regex.Replace(sql, @"ISNULL\(", "IFNULL(", RegexOptions.IgnoreCase);
-        sql = Regex.Replace(sql, @"convert\(varchar\(10\),getdate\(\),8\)|CAST\(GETDATE\(\) as Time\)", "time('now','localtime')", RegexOptions.IgnoreCase);
+        sql = Regex.Replace(sql, @"convert\(varchar\(10\),getdate\(\),8\)", "time('now','localtime')", RegexOptions.IgnoreCase);
+        sql = Regex.Replace(sql, @"CAST\(GETDATE\(\) as Time\)", "time('now','localtime') AS \"" + TimeColumn + "\"", RegexOptions.IgnoreCase);
         return Regex.Replace(sql, @"GETDATE\(\)", "datetime('now','localtime')", RegexOptions.IgnoreCase);
     }
 
@@ -302,10 +305,12 @@ class Session
         return ms.ToArray();
     }
 
-    // INT while every integer fits, else BIGINT; FLOAT for real numbers; NVARCHAR for the rest and
-    // for a column without values.
-    static byte[] ColumnType(List<object[]> rows, int column)
+    // TIME(7) for the marked column; INT while every integer fits, else BIGINT; FLOAT for real
+    // numbers; NVARCHAR for the rest and for a column without values.
+    static byte[] ColumnType(string name, List<object[]> rows, int column)
     {
+        if (name == TimeColumn)
+            return new byte[] { TIMEN, 7 };
         bool any = false, integers = true, fits = true, numbers = true;
         foreach (object[] row in rows)
         {
@@ -335,13 +340,13 @@ class Session
         w.Write((ushort)names.Length);
         for (int i = 0; i < names.Length; i++)
         {
-            types[i] = ColumnType(rows, i);
+            types[i] = ColumnType(names[i], rows, i);
             w.Write(0u);
             w.Write((ushort)0x0001);
             w.Write(types[i]);
             if (types[i][0] == NVARCHAR)
                 w.Write(Collation);
-            BVarChar(w, names[i]);
+            BVarChar(w, types[i][0] == TIMEN ? "" : names[i]);
         }
         foreach (object[] row in rows)
         {
@@ -367,6 +372,12 @@ class Session
                 }
                 else if (v is DBNull)
                     w.Write((byte)0);
+                else if (types[i][0] == TIMEN)
+                {
+                    // Scale 7 counts 100 ns units since midnight, in five bytes.
+                    w.Write((byte)5);
+                    w.Write(BitConverter.GetBytes(TimeSpan.Parse((string)v, CultureInfo.InvariantCulture).Ticks), 0, 5);
+                }
                 else if (types[i][0] == FLTN)
                 {
                     w.Write((byte)8);

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -30,7 +31,7 @@ namespace DrariNix.Tests
         }
 
         [Fact]
-        public void ClockTicksEverySecondForTheLatestHandler()
+        public void ClockTicksEverySecondForTheLatestHandlerAndTakesTheServersTime()
         {
             FreshDatabase();
 
@@ -48,6 +49,11 @@ namespace DrariNix.Tests
                 Wait(1500);
                 Assert.Equal(firstBefore, first);
                 Assert.InRange(second, 1, 2);
+
+                // In the first minute of an hour each tick reads the server's time, a TIME value.
+                typeof(Time).GetField("_time", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(time, TimeSpan.FromHours((DateTime.Now.Hour + 12) % 24));
+                Wait(1500);
+                Assert.InRange((time.ActTime - DateTime.Now.TimeOfDay).Duration(), TimeSpan.Zero, TimeSpan.FromSeconds(3));
             });
         }
 
