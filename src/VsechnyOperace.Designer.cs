@@ -149,7 +149,8 @@ namespace DrariNix
                                         left join VTbOPERS on VTbOPERS.ID=VTbTECHORDpol.VPrOpID
                                         where VTbProdProc.ID=@ID", sqlParams);
 
-            if (dtOperace == null || dtOperace.Rows.Count < 1)
+            // Without operations the left joins still give one row, with every column null.
+            if (dtOperace == null || dtOperace.Rows.Count < 1 || dtOperace.Rows[0]["ID"] is DBNull)
             {
                 InfoForm inf = new InfoForm("Nebyly načteny žádné operace!");
                 inf.ShowDialog();

@@ -86,7 +86,8 @@ namespace DrariNix.Tests
 
         /// <summary>
         /// Runs the program's entry point; each step is tried every 100 ms until it returns true.
-        /// Past the deadline every form is closed and the test fails at the step that waited.
+        /// Past the deadline the top form is closed on each tick, and the test fails at the step that
+        /// waited.
         /// </summary>
         public static void Run(params Func<bool>[] steps)
         {
@@ -104,9 +105,8 @@ namespace DrariNix.Tests
                             next++;
                     }
                     catch (Exception ex) { error = ex; deadline = DateTime.MinValue; }
-                    if (DateTime.Now > deadline)
-                        foreach (Form form in Application.OpenForms.Cast<Form>().Reverse().ToList())
-                            form.Close();
+                    if (DateTime.Now > deadline && Top() != null)
+                        Top().Close();
                 };
                 timer.Start();
                 typeof(Login).Assembly.EntryPoint.Invoke(null, null);

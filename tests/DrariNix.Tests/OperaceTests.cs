@@ -1,4 +1,5 @@
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -60,10 +61,15 @@ namespace DrariNix.Tests
         public void MenuStaysWhenNothingIsStarted()
         {
             FreshDatabase();
+            // An order without a technology order has no operations.
+            SqlHelper.Query("INSERT INTO VTbProdProc (ID, Cislo, Nazev) VALUES (3, 'PRO5003', 'Vzorek')", new SqlParameter[0]);
 
             Run(Type<Login>("1001"), Press<Login>("Přihlásit"),
                 Type<Operace>("9999"), Press<Operace>("Další"),
                 Shows<InfoForm>("Zakázka nenalezena!"),
+                Type<Operace>("5003"), Press<Operace>("Další"),
+                Shows<InfoForm>("Nebyly načteny žádné operace!"),
+                Press<VsechnyOperace>("Vybrat"),
                 Type<Operace>("5001"), Press<Operace>("Další"),
                 Press<VsechnyOperace>("Zpět"),
                 Press<Operace>("Další"),
