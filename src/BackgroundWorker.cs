@@ -41,5 +41,7 @@ namespace DrariNix
         }
 
         public void RequestStop() { _shouldStop = true; }
+
+        public bool StopRequested { get { return _shouldStop; } }
     }
 }

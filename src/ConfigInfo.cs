@@ -92,11 +92,13 @@ namespace DrariNix
             String filePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
             // FileMode.Open throws when the file is absent, and the exception reaches the caller.
-            Stream stream = new FileStream(filePath + @"\CYBEREL.config", FileMode.Open);
+            using (Stream stream = new FileStream(filePath + @"\CYBEREL.config", FileMode.Open))
             // DTDs are refused and no resolver is set, so the reader fetches no external entities.
-            XmlReader reader = XmlReader.Create(stream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
-            XmlSerializer serializer = new XmlSerializer(typeof(ConfigInfo));
-            return (ConfigInfo)serializer.Deserialize(reader);
+            using (XmlReader reader = XmlReader.Create(stream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
+            {
+                XmlSerializer serializer = new XmlSerializer(typeof(ConfigInfo));
+                return (ConfigInfo)serializer.Deserialize(reader);
+            }
         }
 
         public static ConfigInfo GetInstatnce()

@@ -179,6 +179,7 @@ namespace DrariNix
             InfoForm infoForm = new InfoForm("Operace zrušena.");
 
             infoForm.ShowDialog();
+            infoForm.Dispose();
 
             // This is set after the message and before Close, so a caller reading it after
             // ShowDialog sees true.
@@ -203,8 +204,8 @@ namespace DrariNix
         private void End(object sender, EventArgs e)
         {
             // BeginInvoke runs RunOperation on the form's own thread, where its dialog and Close
-            // must run.
-            BeginInvoke(new MethodInvoker(RunOperation));
+            // must run, unless Zahájit or Zrušit has stopped the worker before it gets there.
+            BeginInvoke(new MethodInvoker(delegate { if (!_worker.StopRequested) RunOperation(); }));
         }
 
         /// <summary>
@@ -220,6 +221,7 @@ namespace DrariNix
                 InfoForm infoForm = new InfoForm("Změna úspěšně provedena.\nOdhlašování...");
 
                 infoForm.ShowDialog();
+                infoForm.Dispose();
 
                 Close();
             }
@@ -228,6 +230,7 @@ namespace DrariNix
                 InfoForm infoForm = new InfoForm(error.Message);
 
                 infoForm.ShowDialog();
+                infoForm.Dispose();
             }
         }
 

@@ -223,12 +223,14 @@ namespace DrariNix
                             Operace operaceMenu = new Operace(new UserObject(loginTable.Rows[0]["VPrName"].ToString(), loginTable.Rows[0]["ID"].ToString(), loginTextBox.Text));
 
                             operaceMenu.ShowDialog();
+                            operaceMenu.Dispose();
                         }
                         else
                         {
                             ProbihajiciOperace probihajiciMenu = new ProbihajiciOperace(new UserObject(loginTable.Rows[0]["VPrName"].ToString(), loginTable.Rows[0]["ID"].ToString(), loginTextBox.Text), wStruct);
 
                             probihajiciMenu.ShowDialog();
+                            probihajiciMenu.Dispose();
                         }
                     }
                     else
@@ -236,6 +238,7 @@ namespace DrariNix
                         InfoForm iform = new InfoForm("Pracovník nenalezen!\nOdhlašování...");
 
                         iform.ShowDialog();
+                        iform.Dispose();
                     }
                 }
 
@@ -249,6 +252,7 @@ namespace DrariNix
             {
                 InfoForm iform = new InfoForm(error.Message);
                 iform.ShowDialog();
+                iform.Dispose();
             }
         }
 
