@@ -122,9 +122,11 @@ namespace DrariNix
 
         private void selectOperace()
         {
-            // get id of selected operace 
+            // get id of selected operace; an order without operations still gets one row from the
+            // left joins, with a null ID, and selects nothing
             if (_operace != null && dataGridOperace.CurrentRowIndex >= 0 &&
-                            dataGridOperace.CurrentRowIndex < _operace.Rows.Count)
+                            dataGridOperace.CurrentRowIndex < _operace.Rows.Count &&
+                            !(_operace.Rows[dataGridOperace.CurrentRowIndex]["ID"] is DBNull))
             {
                 IDOperace = int.Parse(_operace.Rows[dataGridOperace.CurrentRowIndex]["ID"].ToString());
             }
@@ -149,8 +151,7 @@ namespace DrariNix
                                         left join VTbOPERS on VTbOPERS.ID=VTbTECHORDpol.VPrOpID
                                         where VTbProdProc.ID=@ID", sqlParams);
 
-            // Without operations the left joins still give one row, with every column null.
-            if (dtOperace == null || dtOperace.Rows.Count < 1 || dtOperace.Rows[0]["ID"] is DBNull)
+            if (dtOperace == null || dtOperace.Rows.Count < 1)
             {
                 InfoForm inf = new InfoForm("Nebyly načteny žádné operace!");
                 inf.ShowDialog();

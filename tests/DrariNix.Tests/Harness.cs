@@ -29,6 +29,8 @@ namespace DrariNix.Tests
         static readonly int Port;
         static readonly string StandIn, Database;
         static Process _server;
+        // An exception that a pressed button's handler let out, which would crash the program.
+        static Exception _crash;
 
         static Harness()
         {
@@ -101,10 +103,12 @@ namespace DrariNix.Tests
                 {
                     try
                     {
+                        if (_crash != null)
+                            throw _crash;
                         if (next < steps.Length && steps[next]())
                             next++;
                     }
-                    catch (Exception ex) { error = ex; deadline = DateTime.MinValue; }
+                    catch (Exception ex) { error = ex; deadline = DateTime.MinValue; _crash = null; }
                     if (DateTime.Now > deadline && Top() != null)
                         Top().Close();
                 };
@@ -143,7 +147,7 @@ namespace DrariNix.Tests
         // Clicks and keys are queued, so a dialog that they open runs outside the timer's tick.
         public static Func<bool> Press<T>(string text) where T : Form
         {
-            return On<T>(form => { Button button = All(form).OfType<Button>().First(b => b.Text == text); form.BeginInvoke(new Action(button.PerformClick)); return true; });
+            return On<T>(form => { Button button = All(form).OfType<Button>().First(b => b.Text == text); form.BeginInvoke(new Action(() => { try { button.PerformClick(); } catch (Exception e) { _crash = e; } })); return true; });
         }
 
         public static Func<bool> Key<T>(Keys key) where T : Form

@@ -68,7 +68,6 @@ namespace DrariNix.Tests
                 Type<Operace>("9999"), Press<Operace>("Další"),
                 Shows<InfoForm>("Zakázka nenalezena!"),
                 Type<Operace>("5003"), Press<Operace>("Další"),
-                Shows<InfoForm>("Nebyly načteny žádné operace!"),
                 Press<VsechnyOperace>("Vybrat"),
                 Type<Operace>("5001"), Press<Operace>("Další"),
                 Press<VsechnyOperace>("Zpět"),
