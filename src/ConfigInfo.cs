@@ -101,7 +101,7 @@ namespace DrariNix
             }
         }
 
-        public static ConfigInfo GetInstatnce()
+        public static ConfigInfo GetInstance()
         {
             if (_configInfo == null)
             {

@@ -27,7 +27,7 @@ namespace DrariNix
             {
                 try
                 {
-                    ConfigInfo configInfo = ConfigInfo.GetInstatnce();
+                    ConfigInfo configInfo = ConfigInfo.GetInstance();
 
                     // Empty user or password in the config falls back to fixed built-in
                     // credentials.
